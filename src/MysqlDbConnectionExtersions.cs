@@ -220,6 +220,7 @@ namespace TravelDAL
             db.selectDatabase(tableSchemaName);
             string noExistCmdText = string.Format("DROP TABLE IF EXISTS `{0}`;", escapeIdentifier(tableName));
             db.ExecuteScalar(noExistCmdText);
+            _existedTables.Remove((tableSchemaName + "." + tableName).ToLower());
         }
 
         /// <summary>

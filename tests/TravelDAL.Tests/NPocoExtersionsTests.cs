@@ -1,0 +1,46 @@
+using TravelDAL;
+using TravelEntities;
+using Xunit;
+
+namespace TravelDAL.Tests
+{
+    public class NPocoExtersionsTests
+    {
+        [Fact]
+        public void UpdateOrInsertInsertsUpdatesAndKeepsTheCallersKey()
+        {
+            using (var db = TravelDbContext.GetPocoDb())
+            {
+                var s = new TravelSceneryEntity { SceneryName = "new" };
+                db.UpdateOrInsert(s);
+                Assert.NotEqual(0, s.SceneryId);
+                Assert.True(db.Exists<TravelSceneryEntity>("tbltravelscenery", "WHERE SceneryId=@0", s.SceneryId));
+
+                s.SceneryName = "renamed";
+                db.UpdateOrInsert(s);
+                Assert.Equal("renamed", TravelDbContext.ReadScenery(db, s.SceneryId).SceneryName);
+
+                var own = new TravelSceneryEntity { SceneryId = s.SceneryId + 100000, SceneryName = "own key" };
+                Assert.False(db.Exists<TravelSceneryEntity>("tbltravelscenery", "WHERE SceneryId=@0", own.SceneryId));
+                db.UpdateOrInsert(own);
+                Assert.Equal("own key", TravelDbContext.ReadScenery(db, own.SceneryId).SceneryName);
+
+                TravelDbContext.DeleteScenery(db, s);
+                TravelDbContext.DeleteScenery(db, own);
+            }
+        }
+
+        [Fact]
+        public void InsertOrSaveSavesOverARepeatedRow()
+        {
+            using (var db = TravelDbContext.GetPocoDb())
+            {
+                db.InsertOrSave(new TravelRouteSceneryEntity(900001, 5, 1));
+                db.InsertOrSave(new TravelRouteSceneryEntity(900001, 5, 2));
+                var rows = db.Fetch<TravelRouteSceneryEntity>("WHERE RouteId=@0", 900001);
+                Assert.Equal(2, Assert.Single(rows).SubSequence);
+                TravelDbContext.DeleteRoute(db, 900001);
+            }
+        }
+    }
+}
