@@ -52,13 +52,11 @@ namespace TravelDAL
         {
             List<string> dbNames = new List<string>();
             string cmdText = string.Empty;
-            // The prefix is escaped as a literal, but % and _ in it still act as LIKE wildcards.
-            // An empty prefix lists every schema.
-            cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName));
+            // The prefix is escaped as a literal, and % and _ in it match only themselves. An empty
+            // prefix lists every schema.
+            cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName).Replace("%", "\\%").Replace("_", "\\_"));
             StringBuilder sb = new StringBuilder(128);
-            // The query has already been formatted, so a { or } in a name would make AppendFormat
-            // throw.
-            sb.AppendFormat(cmdText);
+            sb.Append(cmdText);
             foreach (DataRow dr in db.OpenDataTable(sb.ToString()).Rows)
             {
                 dbNames.Add(dr[0].ToDbString());
@@ -77,7 +75,7 @@ namespace TravelDAL
             string cmdText = string.Empty;
             cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME='{0}'", escapeLiteral(databseName));
             StringBuilder sb = new StringBuilder(128);
-            sb.AppendFormat(cmdText);
+            sb.Append(cmdText);
             return db.ExecuteScalar(sb.ToString()) != null;
         }
 
@@ -116,7 +114,7 @@ namespace TravelDAL
             string cmdText = string.Empty;
             cmdText = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA='{0}' And TABLE_NAME='{1}' LIMIT 1", escapeLiteral(tableSchemaName), escapeLiteral(tableName));
             StringBuilder sb = new StringBuilder(128);
-            sb.AppendFormat(cmdText);
+            sb.Append(cmdText);
             bool isExist = db.ExecuteScalar(sb.ToString()) != null;
             if (isExist)
             {
@@ -260,7 +258,7 @@ namespace TravelDAL
             {
                 db.Open();
             }
-            DbCommand cmd = _factory.CreateCommand();
+            using DbCommand cmd = _factory.CreateCommand();
             cmd.CommandText = cmdText;
             cmd.Connection = db as DbConnection;
             try
@@ -303,7 +301,7 @@ namespace TravelDAL
             {
                 db.Open();
             }
-            DbCommand cmd = _factory.CreateCommand();
+            using DbCommand cmd = _factory.CreateCommand();
             cmd.Connection = db as DbConnection;
             cmd.CommandText = cmdText;
             cmd.Parameters.AddRange(dbParams);
@@ -330,7 +328,7 @@ namespace TravelDAL
             {
                 db.Open();
             }
-            DbCommand cmd = _factory.CreateCommand();
+            using DbCommand cmd = _factory.CreateCommand();
             cmd.CommandText = cmdText;
             cmd.Connection = db as DbConnection;
             // The command timeout is in seconds: 10000 s is about 2.8 hours, which overrides
@@ -375,7 +373,7 @@ namespace TravelDAL
             {
                 db.Open();
             }
-            DbCommand cmd = _factory.CreateCommand();
+            using DbCommand cmd = _factory.CreateCommand();
             cmd.CommandType = CommandType.Text;
             cmd.CommandText = sSqlString;
             cmd.Connection = db as DbConnection;

@@ -1,5 +1,6 @@
 using NPoco;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -50,7 +51,8 @@ namespace TravelDAL
             if (getEntityInfo(poco, out tableName, out primaryKeyName, out defaultValue))
             {
                 //如果主键的值是默认值（比如，null，0等），则直接做插入操作
-                if (typeof(T).GetProperty(primaryKeyName).GetValue(poco).Equals(defaultValue))
+                var primaryKeyValue = typeof(T).GetProperty(primaryKeyName).GetValue(poco);
+                if (primaryKeyValue == null || primaryKeyValue.Equals(defaultValue))
                 {
                     db.Insert<T>(poco);
                     return;
@@ -89,8 +91,6 @@ namespace TravelDAL
             defaultValue = null;
             Type entityType = typeof(T);
             Tuple<string, string, object> cachedValue;
-            // Both caches are plain Dictionaries with no locking, so concurrent first calls can
-            // collide.
             if (_entityMap.TryGetValue(entityType, out cachedValue))
             {
                 tableName = cachedValue.Item1;
@@ -106,10 +106,8 @@ namespace TravelDAL
                     if (attr is NPoco.PrimaryKeyAttribute)
                     {
                         primaryKeyName = (attr as NPoco.PrimaryKeyAttribute).Value;
-                        // The default is taken from the runtime type of the key value. A null key
-                        // value throws here.
-                        var primaryKeyValue = entityType.GetProperty(primaryKeyName).GetValue(poco);
-                        defaultValue = getDefaltValue(primaryKeyValue.GetType());
+                        // The default is taken from the key property's type.
+                        defaultValue = getDefaltValue(entityType.GetProperty(primaryKeyName).PropertyType);
                     }
                 }
                 cachedValue = new Tuple<string, string, object>(tableName, primaryKeyName, defaultValue);
@@ -130,7 +128,7 @@ namespace TravelDAL
             object defalutValue = null;
             if (!_cache.TryGetValue(type, out defalutValue))
             {
-                defalutValue = Activator.CreateInstance(type);
+                defalutValue = type == typeof(string) ? string.Empty : Activator.CreateInstance(type);
                 _cache[type] = defalutValue;
             }
             return defalutValue;
@@ -139,7 +137,7 @@ namespace TravelDAL
         /// <summary>
         /// 缓存类型对应的表的基本信息
         /// </summary>
-        private static Dictionary<Type, Tuple<string, string, object>> _entityMap = new Dictionary<Type, Tuple<string, string, object>>();
-        private static Dictionary<Type, object> _cache = new Dictionary<Type, object>();
+        private static ConcurrentDictionary<Type, Tuple<string, string, object>> _entityMap = new ConcurrentDictionary<Type, Tuple<string, string, object>>();
+        private static ConcurrentDictionary<Type, object> _cache = new ConcurrentDictionary<Type, object>();
     }
 }

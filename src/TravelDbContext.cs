@@ -159,10 +159,10 @@ namespace TravelDAL
                     db.Insert("tbltravelroute", "RouteId", false, obj);
             }
             // IDs parsed from the string are appended to any already in SceneryIdList, and tokens
-            // that do not parse as ints are skipped. With a null SceneryIdList and a non-empty
-            // string this line throws.
+            // that do not parse as ints are skipped. A null SceneryIdList is started empty here.
             if (!string.IsNullOrEmpty(obj.SceneryIdListString))
             {
+                obj.SceneryIdList = obj.SceneryIdList ?? new List<int>();
                 var strs = obj.SceneryIdListString.Split(',');
                 foreach (var s in strs)
                 {
@@ -174,8 +174,9 @@ namespace TravelDAL
                     }
                 }
             }
-            // A null SceneryIdList leaves the stored attractions untouched, but an empty list
-            // deletes them all. The delete and the inserts are not wrapped in a transaction here.
+            // A null SceneryIdList with no string leaves the stored attractions untouched, but an
+            // empty list deletes them all. The delete and the inserts are not wrapped in a
+            // transaction here.
             if (obj.SceneryIdList != null)
             {
                 //先删除该线路所有景点

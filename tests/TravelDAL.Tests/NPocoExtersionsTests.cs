@@ -1,3 +1,5 @@
+using NPoco;
+using System;
 using TravelDAL;
 using TravelEntities;
 using Xunit;
@@ -27,6 +29,33 @@ namespace TravelDAL.Tests
 
                 TravelDbContext.DeleteScenery(db, s);
                 TravelDbContext.DeleteScenery(db, own);
+            }
+        }
+
+        [TableName("tbltravelmeta")]
+        [PrimaryKey("MetaKey", AutoIncrement = false)]
+        public class MetaByKey { public string MetaKey { get; set; } public string MetaValue { get; set; } public int ObjectKind { get; set; } public int ObjectId { get; set; } }
+
+        [TableName("tbltravelscenery")]
+        [PrimaryKey("SceneryId")]
+        public class SceneryByNullableKey { public int? SceneryId { get; set; } public string SceneryName { get; set; } public double Longitude { get; set; } public double Latitude { get; set; } }
+
+        [Fact]
+        public void UpdateOrInsertTakesStringAndNullKeys()
+        {
+            using (var db = TravelDbContext.GetPocoDb())
+            {
+                var meta = new MetaByKey { MetaKey = "string key " + Guid.NewGuid(), MetaValue = "1" };
+                db.UpdateOrInsert(meta);
+                meta.MetaValue = "2";
+                db.UpdateOrInsert(meta);
+                Assert.Equal("2", Assert.Single(db.Fetch<TravelMetaEntity>("WHERE MetaKey=@0", meta.MetaKey)).MetaValue);
+                db.Delete<TravelMetaEntity>("WHERE MetaKey=@0", meta.MetaKey);
+
+                var s = new SceneryByNullableKey { SceneryName = "null key" };
+                db.UpdateOrInsert(s);
+                Assert.Equal("null key", TravelDbContext.ReadScenery(db, s.SceneryId.Value).SceneryName);
+                db.Delete<TravelSceneryEntity>("WHERE SceneryId=@0", s.SceneryId);
             }
         }
 

@@ -71,6 +71,8 @@ namespace TravelDAL.Tests
                 var kept = TravelDbContext.ReadRoute(db, route.RouteId);
                 Assert.Equal("kept", kept.RouteName);
                 Assert.Equal(new[] { 3, 7 }, kept.SceneryIdList);
+                TravelDbContext.UpdateOrInsertRoute(db, new TravelRouteEntity { RouteId = route.RouteId, SceneryIdList = null, SceneryIdListString = "7" });
+                Assert.Equal(new[] { 7 }, TravelDbContext.ReadRoute(db, route.RouteId).SceneryIdList);
                 TravelDbContext.UpdateOrInsertRoute(db, new TravelRouteEntity { RouteId = route.RouteId });
                 Assert.Empty(TravelDbContext.ReadRoute(db, route.RouteId).SceneryIdList);
 
