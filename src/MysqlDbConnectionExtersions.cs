@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Text;
 using TravelDAL;
 using TravelEntities.Extersions;
 
@@ -51,13 +50,10 @@ namespace TravelDAL
         public static List<string> getDatabaseNames(this IDbConnection db, string prefixDbName = "")
         {
             List<string> dbNames = new List<string>();
-            string cmdText = string.Empty;
             // The prefix is escaped as a literal, and % and _ in it match only themselves. An empty
             // prefix lists every schema.
-            cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName).Replace("%", "\\%").Replace("_", "\\_"));
-            StringBuilder sb = new StringBuilder(128);
-            sb.Append(cmdText);
-            foreach (DataRow dr in db.OpenDataTable(sb.ToString()).Rows)
+            string cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName).Replace("%", "\\%").Replace("_", "\\_"));
+            foreach (DataRow dr in db.OpenDataTable(cmdText).Rows)
             {
                 dbNames.Add(dr[0].ToDbString());
             }
@@ -72,11 +68,8 @@ namespace TravelDAL
         /// <returns></returns>
         public static bool existDatabase(this IDbConnection db, string databseName)
         {
-            string cmdText = string.Empty;
-            cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME='{0}'", escapeLiteral(databseName));
-            StringBuilder sb = new StringBuilder(128);
-            sb.Append(cmdText);
-            return db.ExecuteScalar(sb.ToString()) != null;
+            string cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME='{0}'", escapeLiteral(databseName));
+            return db.ExecuteScalar(cmdText) != null;
         }
 
         /// <summary>
@@ -111,11 +104,8 @@ namespace TravelDAL
             {
                 return true;
             }
-            string cmdText = string.Empty;
-            cmdText = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA='{0}' And TABLE_NAME='{1}' LIMIT 1", escapeLiteral(tableSchemaName), escapeLiteral(tableName));
-            StringBuilder sb = new StringBuilder(128);
-            sb.Append(cmdText);
-            bool isExist = db.ExecuteScalar(sb.ToString()) != null;
+            string cmdText = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA='{0}' And TABLE_NAME='{1}' LIMIT 1", escapeLiteral(tableSchemaName), escapeLiteral(tableName));
+            bool isExist = db.ExecuteScalar(cmdText) != null;
             if (isExist)
             {
                 // Once the cache holds more than 30 entries it is cleared entirely, rather than
@@ -138,8 +128,7 @@ namespace TravelDAL
         /// <returns></returns>
         public static bool existColumn(this IDbConnection db, string tableSchemaName, string tableName, string columnName)
         {
-            string cmdText = string.Empty;
-            cmdText = string.Format("SELECT TABLE_NAME,COLUMN_NAME,DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA='{0}' And TABLE_NAME='{1}' And COLUMN_NAME='{2}'", escapeLiteral(tableSchemaName), escapeLiteral(tableName), escapeLiteral(columnName));
+            string cmdText = string.Format("SELECT TABLE_NAME,COLUMN_NAME,DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA='{0}' And TABLE_NAME='{1}' And COLUMN_NAME='{2}'", escapeLiteral(tableSchemaName), escapeLiteral(tableName), escapeLiteral(columnName));
             return db.ExecuteScalar(cmdText) != null;
         }
 
@@ -152,9 +141,7 @@ namespace TravelDAL
         /// <returns></returns>
         public static bool existColumn(this IDbConnection db, string tableName, string columnName)
         {
-            string cmdText = string.Empty;
-            cmdText = "SELECT database();";
-            string TABLE_SCHEMA = db.ExecuteScalar(cmdText).ToDbString();
+            string TABLE_SCHEMA = db.ExecuteScalar("SELECT database();").ToDbString();
             return existColumn(db, TABLE_SCHEMA, tableName, columnName);
         }
 
@@ -197,8 +184,7 @@ namespace TravelDAL
         /// <returns></returns>
         public static bool createDatabase(this IDbConnection db, string databseName)
         {
-            string cmdText = string.Empty;
-            cmdText = string.Format("CREATE DATABASE IF NOT EXISTS `{0}`", escapeIdentifier(databseName));
+            string cmdText = string.Format("CREATE DATABASE IF NOT EXISTS `{0}`", escapeIdentifier(databseName));
             db.ExecuteNonQuery(cmdText);
             // Because the statement is CREATE ... IF NOT EXISTS, the method returns true whether
             // the database was just created or already existed.
@@ -230,8 +216,7 @@ namespace TravelDAL
         /// <returns></returns>
         public static List<string> getTableNames(this IDbConnection db, string tableSchemaName, string tableType = @"BASE TABLE")
         {
-            string cmdText = string.Empty;
-            cmdText = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='{0}' And TABLE_SCHEMA='{1}'", escapeLiteral(tableType), escapeLiteral(tableSchemaName));
+            string cmdText = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='{0}' And TABLE_SCHEMA='{1}'", escapeLiteral(tableType), escapeLiteral(tableSchemaName));
             List<string> list = new List<string>();
             using (var dt = db.OpenDataTable(cmdText))
             {
