@@ -353,25 +353,25 @@ namespace TravelDAL
         /// 读取指定景点的所属Meta列表
         /// </summary>
         /// <param name="db"></param> 数据库
-        /// <param name="routeId"></param>景点Id
+        /// <param name="sceneryId"></param>景点Id
         /// <returns></returns>
-        public static IList<TravelMetaEntity> ReadTravelSceneryMetaList(Database db, int routeId)
+        public static IList<TravelMetaEntity> ReadTravelSceneryMetaList(Database db, int sceneryId)
         {
             return db.Fetch<TravelMetaEntity>("WHERE ObjectKind=@0 And ObjectId=@1",
-                (int)TravelMetaKindConst.Scenery, routeId);
+                (int)TravelMetaKindConst.Scenery, sceneryId);
         }
 
         /// <summary>
         /// 读取指定景点的所属Meta列表
         /// </summary>
         /// <param name="db"></param> 数据库
-        /// <param name="routeId"></param>景点Id
+        /// <param name="sceneryId"></param>景点Id
         /// <param name="metaKey"></param> Key
         /// <returns></returns>
-        public static IList<TravelMetaEntity> ReadTravelSceneryMetaList(Database db, int routeId, string metaKey)
+        public static IList<TravelMetaEntity> ReadTravelSceneryMetaList(Database db, int sceneryId, string metaKey)
         {
             return db.Fetch<TravelMetaEntity>("WHERE ObjectKind=@0 And ObjectId=@1 And MetaKey=@2",
-                (int)TravelMetaKindConst.Scenery, routeId, metaKey);
+                (int)TravelMetaKindConst.Scenery, sceneryId, metaKey);
         }
 
         /// <summary>
