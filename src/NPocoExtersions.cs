@@ -101,11 +101,11 @@ namespace TravelDAL
             {
                 foreach (var attr in entityType.GetCustomAttributes(true))
                 {
-                    if (attr is NPoco.TableNameAttribute)
-                        tableName = (attr as NPoco.TableNameAttribute).Value;
-                    if (attr is NPoco.PrimaryKeyAttribute)
+                    if (attr is NPoco.TableNameAttribute tableNameAttribute)
+                        tableName = tableNameAttribute.Value;
+                    if (attr is NPoco.PrimaryKeyAttribute primaryKeyAttribute)
                     {
-                        primaryKeyName = (attr as NPoco.PrimaryKeyAttribute).Value;
+                        primaryKeyName = primaryKeyAttribute.Value;
                         // The default is taken from the key property's type.
                         defaultValue = getDefaltValue(entityType.GetProperty(primaryKeyName).PropertyType);
                     }
