@@ -51,8 +51,8 @@ namespace TravelDAL
         {
             List<string> dbNames = new List<string>();
             // The prefix is escaped as a literal, and % and _ in it match only themselves. An empty
-            // prefix lists every schema.
-            string cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName).Replace("%", "\\%").Replace("_", "\\_"));
+            // or null prefix lists every schema.
+            string cmdText = string.Format("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME LIKE '{0}%'", escapeLiteral(prefixDbName)?.Replace("%", "\\%").Replace("_", "\\_"));
             foreach (DataRow dr in db.OpenDataTable(cmdText).Rows)
             {
                 dbNames.Add(dr[0].ToDbString());

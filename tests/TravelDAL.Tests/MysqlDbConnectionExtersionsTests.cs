@@ -19,6 +19,7 @@ namespace TravelDAL.Tests
                     Assert.True(conn.existDatabase("travel_scratch_db"));
                     Assert.Contains("travel_scratch_db", conn.getDatabaseNames("travel_scratch"));
                     Assert.DoesNotContain("travel", conn.getDatabaseNames("travel_scratch"));
+                    Assert.Contains("travel", conn.getDatabaseNames(null));
                     Assert.False(conn.existDatabase("travel_no_such_db"));
                 }
                 finally
